@@ -1,19 +1,11 @@
-using AutoMapper;
 using BLL.Workflow._IAppServices;
 using BLL.Workflow._IAppServices.AdministrativeRequests;
-using BLL.Workflow.Scopes;
 using DAL.Workflow;
 using Models.Basics.Security;
 using Models.Workflow;
 using Models.Workflow.AdministrativeRequests;
 using Models.Workflow.AdministrativeRequests.Dto;
 using DALTATO.ExtensionMethods.Paging;
-using DALTATO.Exceptions;
-using DALTATO.ArchitectureBase.Common;
-using DALTATO.ArchitectureBase.Exceptions;
-using DALTATO.ArchitectureBase.GeneralViewModel.NotificationViewModels;
-using DALTATO.Encryption;
-using DALTATO.Firebase.Messaging.v1.Notification;
 using System;
 using System.Threading.Tasks;
 

@@ -1,33 +1,23 @@
-using AutoMapper;
 using SST.ExtensionMethods.Linq;
 using SST.ExtensionMethods.Paging;
 using SST.ExtensionMethods.String;
 using SST.ExtensionMethods.Validators;
 using BLL.Workflow._IAppServices.AdministrativeRequests;
-using _IBLL.Workflow.IAppServices.SharedModels;
 using BLL.Workflow.ValidatorServices;
 using DAL.Workflow;
 using Microsoft.EntityFrameworkCore;
 using Models.Workflow.AdministrativeRequests.Dto;
 using Models.Workflow.AdministrativeRequests.Repo;
-using Models.Workflow.AdministrativeRequests.ViewModels;
 using Models.Workflow.Enums;
-using Models.Workflow.ExternalClasses;
 using Models.Workflow.Global;
 using Models.Workflow.Global.General;
 using Models.Workflow.Helpers;
 using Models.Workflow.Helpers.ViewModel;
 using Models.Workflow.RequestAction;
-using Models.Workflow.RequestAction.Dto;
-using Models.Workflow.RequestData;
 using Models.Workflow.RequestData.Dto;
 using Models.Workflow.RequestData.Repo;
-using Models.Workflow.ResultModel;
-using Models.Workflow.SharedModels.Repo;
 using SST.Exceptions.BaseExceptions;
 using SST.Exceptions.BusinessLogic;
-using SST.Services.Transaction;
-using SST.Services.Transaction.InterfaceAndEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,13 +26,8 @@ using BLL.Workflow._IAppServices;
 using Global = BLL.Workflow._RepoServices.Global;
 using Models.Workflow.AdministrativeRequests;
 using BLL.Workflow._IAppServices._Common;
-using Models.Workflow.AppsGlobalData.Helpers.Repo;
-using Models.Workflow.BasicData.Helpers;
 using Models.Workflow.BasicData.Repo;
-using Models.Workflow.Global.Repo;
-using Models.Workflow.Global.Repo.Repo.Org;
 using Models.Workflow.Global.Repo.Repo.User;
-using DAL.BasicData;
 
 
 namespace BLL.Workflow.AppServices.AdministrativeRequests
@@ -159,13 +144,12 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                         request.ProjAssignPersonAttendLeavesAbsencesPermissionsId);
 
                 // Builds "year/month/day hh:mm" from the permission record's date parts and the
-                // creation time, then converts that string to a Gregorian date. ToString("hh:mm")
-                // uses a 12-hour clock, so 14:05 and 02:05 both give "02:05".
+                // creation time, then converts that string to a Gregorian date.
                 noDevExpRequestData.RequestDate = String.Format("{0}/{1}/{2} {3}",
                     noDevExpRequestData.ProjAssignPersonAttendLeavesAbsencesPermissions.Year
                     , noDevExpRequestData.ProjAssignPersonAttendLeavesAbsencesPermissions.MonthNo,
                     noDevExpRequestData.ProjAssignPersonAttendLeavesAbsencesPermissions.DayNo,
-                    request.CreationDate.ToString("hh:mm")).ConvertToMiladiDate();
+                    request.CreationDate.ToString("HH:mm")).ConvertToMiladiDate();
                 #endregion
 
                 // This copy runs after the fields set above, so any property with a matching name
