@@ -143,7 +143,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                     await new CommonRequestFunctions().FillProjAssignPersonAttendLeavesAbsencesPermissionsData(
                         request.ProjAssignPersonAttendLeavesAbsencesPermissionsId);
 
-                // Builds "year/month/day hh:mm" from the permission record's date parts and the
+                // Builds "year/month/day HH:mm" from the permission record's date parts and the
                 // creation time, then converts that string to a Gregorian date.
                 noDevExpRequestData.RequestDate = String.Format("{0}/{1}/{2} {3}",
                     noDevExpRequestData.ProjAssignPersonAttendLeavesAbsencesPermissions.Year
