@@ -231,7 +231,7 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
                 {
                     // A StartingEndingHourEnterState of 1 locks the hour selection; any other
                     // value allows it.
-                    noDevExpRequestData.AllowChooseStartingEndingHour = overTimeRequestSettingData.StartingEndingHourEnterState == 1 ? false : true;
+                    noDevExpRequestData.AllowChooseStartingEndingHour = overTimeRequestSettingData.StartingEndingHourEnterState != 1;
                     noDevExpRequestData.MaxOverTimeRequestHour = overTimeRequestSettingData.OverTimeRequestHour;
 
                     // A state setting disables all controls by default; creation access below can
